@@ -61,7 +61,7 @@ namespace DownloadControl
             {
                 deviceID = getDeviceId(driverPtr);
             }
-            catch (Exception) {}
+            catch (Exception ex) { System.Console.WriteLine(ex.ToString()); }
             Marshal.FreeBSTR(driverPtr);
             if (!string.IsNullOrEmpty(deviceID))
             {
@@ -85,7 +85,7 @@ namespace DownloadControl
                     success = setWriteProtect(driverPtr, 0);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { System.Console.WriteLine(ex.ToString()); }
             Marshal.FreeBSTR(driverPtr);
             if (success != 0)
             {
@@ -102,7 +102,7 @@ namespace DownloadControl
             {
                 result = getWriteProtectStatus(driverPtr);
             }
-            catch (Exception) { }
+            catch (Exception ex) { System.Console.WriteLine(ex.ToString()); }
             Marshal.FreeBSTR(driverPtr);
             return result;
         }

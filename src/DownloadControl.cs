@@ -100,7 +100,11 @@ namespace DownloadControl
 
             try
             {
-                string path = Uri.UnescapeDataString(savePath);
+                string path = Path.GetFullPath(Uri.UnescapeDataString(savePath));
+                if (!Array.Exists(DriveInfo.GetDrives(), drive => path.StartsWith(drive.Name.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar) && Device.isIxtaDorSDCard(drive.Name)))
+                {
+                    return false;
+                }
                 System.IO.File.WriteAllText(path, ro, Encoding.UTF8);
             }
             catch (System.Exception ex)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DownloadControl.Tests
 {
-    // A 3 GB ext2 image mounted on a loop device: a drive of known size (needs root).
+    // A 3 GB ext2 image mounted on a loop device: a drive of known size (needs root), marked as a card.
     public class MountedDrive : IDisposable
     {
         public readonly string Image = Path.GetTempFileName();
@@ -17,6 +17,7 @@ namespace DownloadControl.Tests
             Run("truncate", "-s 3G " + Image);
             Run("mkfs.ext2", "-q -F " + Image);
             Run("mount", "-o loop " + Image + " " + Root);
+            File.WriteAllText(Path.Combine(Root, "IXTADOR.UID"), "FIXED01\n");
         }
 
         public void Dispose()
@@ -74,12 +75,14 @@ namespace DownloadControl.Tests
         }
 
         [Fact]
-        public void WriteRightsObjectUnescapesThePathAndWritesUtf8()
+        public void WriteRightsObjectUnescapesThePathAndWritesUtf8OnlyOntoACard()
         {
-            string path = Path.Combine(noCard, "rights object.xml");
+            string path = Path.Combine(mounted.Root, "rights object.xml");
             Assert.True(control.WriteRightsObject(Uri.EscapeDataString(path), "<ro>Grüße</ro>"));
             Assert.Equal("<ro>Grüße</ro>", File.ReadAllText(path, Encoding.UTF8));
-            Assert.False(control.WriteRightsObject(Path.Combine(noCard, "missing", "ro.xml"), "<ro/>"));
+            Assert.False(control.WriteRightsObject(Path.Combine(mounted.Root, "missing", "ro.xml"), "<ro/>"));
+            Assert.False(control.WriteRightsObject(Path.Combine(noCard, "ro.xml"), "<ro/>"));
+            Assert.False(File.Exists(Path.Combine(noCard, "ro.xml")));
         }
 
         [Fact]
@@ -118,7 +121,6 @@ namespace DownloadControl.Tests
         [Fact]
         public void FindIxtaDorSDCardSkipsACardOnAFixedDrive()
         {
-            File.WriteAllText(Path.Combine(mounted.Root, "IXTADOR.UID"), "FIXED01\n");
             Assert.Equal("FIXED01", control.GetUID(mounted.Root));
             Assert.Equal("", control.FindIxtaDorSDCard());
         }
