@@ -12,30 +12,30 @@ namespace DownloadControl
         private static extern string NativeGetDeviceId();
 
         [DllImport(DEVICE_LIBRARY_PATH, EntryPoint = "isIxtaDorSDCard", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-        private static extern int isIxtaDorSDCard(IntPtr driver);
+        private static extern int isIxtaDorSDCard(IntPtr drive);
         [DllImport(DEVICE_LIBRARY_PATH, EntryPoint = "getDeviceId", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         [return: MarshalAsAttribute(UnmanagedType.LPWStr)]
-        private static extern string getDeviceId(IntPtr driver);
+        private static extern string getDeviceId(IntPtr drive);
 
         [DllImport(DEVICE_LIBRARY_PATH, EntryPoint = "setWriteProtect", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-        private static extern int setWriteProtect(IntPtr driver, int enable);
+        private static extern int setWriteProtect(IntPtr drive, int enable);
 
         [DllImport(DEVICE_LIBRARY_PATH, EntryPoint = "getWriteProtectStatus", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-        private static extern int getWriteProtectStatus(IntPtr driver);
+        private static extern int getWriteProtectStatus(IntPtr drive);
 
-        public static bool isIxtaDorSDCard(string driver)
+        public static bool isIxtaDorSDCard(string drive)
         {
             int result = -1;
-            IntPtr driverPtr = Marshal.StringToBSTR(driver);
+            IntPtr drivePtr = Marshal.StringToBSTR(drive);
             try
             {
-                result = isIxtaDorSDCard(driverPtr);
+                result = isIxtaDorSDCard(drivePtr);
             }
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.ToString());
             }
-            Marshal.FreeBSTR(driverPtr);
+            Marshal.FreeBSTR(drivePtr);
             if (result == 0)
             {
                 return true;
@@ -53,16 +53,16 @@ namespace DownloadControl
             return "";
         }
 
-        public static string getDeviceId(string driver)
+        public static string getDeviceId(string drive)
         {
             string deviceID = "";
-            IntPtr driverPtr = Marshal.StringToBSTR(driver);
+            IntPtr drivePtr = Marshal.StringToBSTR(drive);
             try
             {
-                deviceID = getDeviceId(driverPtr);
+                deviceID = getDeviceId(drivePtr);
             }
             catch (Exception ex) { System.Console.WriteLine(ex.ToString()); }
-            Marshal.FreeBSTR(driverPtr);
+            Marshal.FreeBSTR(drivePtr);
             if (!string.IsNullOrEmpty(deviceID))
             {
                 return deviceID;
@@ -70,23 +70,23 @@ namespace DownloadControl
             return "";
         }
 
-        public static bool setWriteProtect(string driver, bool isEnable)
+        public static bool setWriteProtect(string drive, bool isEnable)
         {
             int success = -1;
-            IntPtr driverPtr = Marshal.StringToBSTR(driver);
+            IntPtr drivePtr = Marshal.StringToBSTR(drive);
             try
             {
                 if (isEnable)
                 {
-                    success = setWriteProtect(driverPtr, 1);
+                    success = setWriteProtect(drivePtr, 1);
                 }
                 else
                 {
-                    success = setWriteProtect(driverPtr, 0);
+                    success = setWriteProtect(drivePtr, 0);
                 }
             }
             catch (Exception ex) { System.Console.WriteLine(ex.ToString()); }
-            Marshal.FreeBSTR(driverPtr);
+            Marshal.FreeBSTR(drivePtr);
             if (success != 0)
             {
                 return false;
@@ -94,16 +94,16 @@ namespace DownloadControl
             return true;
         }
 
-        public static int getWriteProtectStatus(string driver)
+        public static int getWriteProtectStatus(string drive)
         {
             int result = -1;
-            IntPtr driverPtr = Marshal.StringToBSTR(driver);
+            IntPtr drivePtr = Marshal.StringToBSTR(drive);
             try
             {
-                result = getWriteProtectStatus(driverPtr);
+                result = getWriteProtectStatus(drivePtr);
             }
             catch (Exception ex) { System.Console.WriteLine(ex.ToString()); }
-            Marshal.FreeBSTR(driverPtr);
+            Marshal.FreeBSTR(drivePtr);
             return result;
         }
     }
